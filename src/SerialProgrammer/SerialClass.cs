@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace SerialProgrammer
+{
+    class SerialClass
+    {
+        public List<string> ScanForSerialPort(string VID, string PID)
+        {
+            string[] portNameArr;
+            List<String> PortByVPid, myIntersectList = new List<string>();
+            portNameArr = SerialPort.GetPortNames();
+            if (portNameArr.Length == 0 || portNameArr == null)
+                return null;
+            PortByVPid = getPortByVPid(VID, PID);
+            try
+            {
+
+                if (PortByVPid.Count == 0)
+                    return null;
+                foreach (string pn in portNameArr)
+                    foreach (string pv in PortByVPid)
+                        if (pn == pv)
+                            myIntersectList.Add(pv);
+                if (myIntersectList.Count == 0)
+                    return null;
+                else
+                    return myIntersectList;
+
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Data.ToString());
+                return null;
+            }
+
+        }
+        static List<string> getPortByVPid(string VID, string PID)
+        {
+            Regex pattern = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
+
+            List<string> compositeList = new List<string>();
+            RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+
+            foreach (String s3 in rk1.GetSubKeyNames())
+            {
+                RegistryKey rk2 = rk1.OpenSubKey(s3);
+                foreach (String s in rk2.GetSubKeyNames())
+                {
+                    try
+                    {
+
+                        if (pattern.Match(s).Success)
+                        {
+                            RegistryKey rk3 = rk2.OpenSubKey(s);
+                            foreach (String s2 in rk3.GetSubKeyNames())
+                            {
+                                try
+                                {
+                                    RegistryKey rk4 = rk3.OpenSubKey(s2).OpenSubKey("Device Parameters");
+                                    if (Array.IndexOf(rk4.GetValueNames(), "PortName") > -1)
+                                    {
+                                        compositeList.Add((string)rk4.GetValue("PortName"));
+                                    }
+                                }
+                                catch { }
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        //unauthorized operation;
+                    }
+                }
+            }
+            return compositeList;
+        }
+
+
+    }
+}
