@@ -5,7 +5,7 @@ It answers what src/SerialProgrammer/XModem.cs and UpdateProcess.cs send, on a
 pseudo-terminal linked to the port name, and registers that port in Mono's
 registry folder ($MONO_REGISTRY_PATH) as Windows does for a plugged-in device.
 Usage: device.py PORT IMAGE_FILE [FLASH_SIZE]"""
-import os, pty, shutil, signal, sys, tty
+import os, pty, shutil, signal, sys, time, tty
 
 SOH, EOT, ACK, NAK = 0x01, 0x04, 0x06, 0x15
 port, image = sys.argv[1], sys.argv[2]
@@ -39,6 +39,7 @@ def serve():
             if n + inverse != 255 or sum(data) % 256 != checksum:
                 reply = bytes([NAK])
             elif n == packet % 256:
+                time.sleep(0.01)  # writing the packet to flash takes time, as on the board
                 image_bytes += data
                 packet += 1
                 reply = bytes([ACK])
