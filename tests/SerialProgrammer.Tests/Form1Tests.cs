@@ -161,16 +161,18 @@ namespace SerialProgrammer.Tests
         [Fact]
         public void LastPortUsed_IsSelectedAgainAtNextStart()
         {
+            Properties.Settings.Default._PreviousPortName = "";
+            Properties.Settings.Default.Save();
             using (new Device("/dev/ttyUSB0"))
             using (new Device("/dev/ttyUSB1"))
             {
                 var form = Open();
-                On(form, () => form.comboBoxPorts.SelectedIndex = 1);
+                var port = On(form, () => form.comboBoxPorts.SelectedItem = form.comboBoxPorts.Items[1]);
                 Upload(form, Firmware(128));
                 Assert.Equal("The firmware was updated.", CloseMessageBox());
                 Close(form);
-                Properties.Settings.Default.Reload();
-                Assert.Equal(1, On(form = Open(), () => form.comboBoxPorts.SelectedIndex));
+                Assert.Equal(port, new Properties.Settings()._PreviousPortName);
+                Assert.Equal(port, On(form = Open(), () => form.comboBoxPorts.SelectedItem));
                 Close(form);
             }
         }
