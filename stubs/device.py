@@ -56,16 +56,15 @@ def serve():
 
 
 signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
-os.makedirs(os.path.join(key, "device parameters"), exist_ok=True)
+os.symlink(os.ttyname(slave), port)
 try:
+    os.makedirs(os.path.join(key, "device parameters"), exist_ok=True)
     with open(os.path.join(key, "device parameters", "values.xml"), "w") as f:
         f.write('<values><value name="PortName" type="string">%s</value></values>' % port)
-    os.symlink(os.ttyname(slave), port)
     print("device on", port, flush=True)
     serve()
 except KeyboardInterrupt:
     pass
 finally:
-    shutil.rmtree(key)
-    if os.path.islink(port):
-        os.remove(port)
+    shutil.rmtree(key, ignore_errors=True)
+    os.remove(port)
