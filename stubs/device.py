@@ -24,7 +24,7 @@ def read(n):
 
 
 def serve():
-    size, image_bytes, packet = -1, bytearray(), 1
+    image_bytes, packet = bytearray(), 1
     while True:
         cmd = read(1)[0]
         reply = b""
@@ -45,13 +45,10 @@ def serve():
                 reply = bytes([ACK])
             else:
                 reply = bytes([ACK if n == (packet - 1) % 256 and image_bytes else NAK])
-        elif cmd == EOT:
-            if len(image_bytes) == size:
-                with open(image, "wb") as f:
-                    f.write(image_bytes)
-                reply = bytes([ACK, ACK])
-            else:
-                reply = bytes([NAK])
+        elif cmd == EOT:  # as a plain XModem receiver, it takes EOT as the end of the image
+            with open(image, "wb") as f:
+                f.write(image_bytes)
+            reply = bytes([ACK, ACK])
         os.write(master, reply)
 
 

@@ -97,7 +97,7 @@ namespace SerialProgrammer
                     }
 
                 }
-                if (XMdm.SendEOT(1000))
+                if (!e.Cancel && XMdm.SendEOT(1000))
                     isFwUpdateSuccess = true;
                 if (SP.IsOpen)
                     SP.Close();

@@ -124,9 +124,10 @@ namespace SerialProgrammer.Tests
                 var main = new Thread(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, null));
                 main.SetApartmentState(ApartmentState.STA);
                 GC.KeepAlive(Ui);
+                var others = Application.OpenForms.OfType<Form1>().ToList();
                 main.Start();
                 Form1 form = null;
-                WaitFor(() => (form = Application.OpenForms.OfType<Form1>().FirstOrDefault()) != null && form.toolStripStatusLabel1.Text != "");
+                WaitFor(() => (form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => !others.Contains(f))) != null && form.toolStripStatusLabel1.Text != "");
                 Assert.Equal(new object[] { "/dev/ttyUSB0" }, On(form, () => form.comboBoxPorts.Items.Cast<object>().ToArray()));
                 Close(form);
                 main.Join();
