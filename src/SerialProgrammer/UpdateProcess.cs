@@ -7,7 +7,7 @@ namespace SerialProgrammer
 {
     class UpdateProcess
     {
-        System.Collections.Generic.List<byte> fwBytes;
+        List<byte> fwBytes;
         private SerialPort SP;
         private Form1 form;
         private int packetNum;
@@ -55,9 +55,9 @@ namespace SerialProgrammer
             List<byte> checksumedData = new List<byte>();
             Int16 retrance_FailSafe = 0;
             const Int16 WRITE_TIMEOUT = 500;
-            for (int i = 0; i < fwBytes.Count % 128; i++)
-                fwBytes.Add(0xFF);
-            packetNum = (fwBytes.Count) / 128;
+            for (int i = 0; i < fwBytes.Count % XModemControl.SIZE; i++)
+                fwBytes.Add(XModemControl.FILL_BYTE);
+            packetNum = fwBytes.Count / XModemControl.SIZE;
             form.form_SetToolStripStatusLabel("Checking space on device...");
             if (XMdm.ConfirmSize((uint)fwBytes.Count, 500 * 10))
             {
@@ -72,7 +72,7 @@ namespace SerialProgrammer
                     packet_number_temp++;
                     if (!worker.CancellationPending)
                     {
-                        checksumedData = new List<byte>(fwBytes.GetRange((i - 1) * 128, 128));
+                        checksumedData = new List<byte>(fwBytes.GetRange((i - 1) * XModemControl.SIZE, XModemControl.SIZE));
                         if (XMdm.Send(checksumedData, packet_number_temp, WRITE_TIMEOUT))
                         {
                             worker.ReportProgress(i);
