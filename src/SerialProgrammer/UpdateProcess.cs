@@ -52,8 +52,8 @@ namespace SerialProgrammer
             }
             var worker = sender as BackgroundWorker;
             XModem XMdm = new XModem(SP);
-            List<byte> checksumedData = new List<byte>();
-            Int16 retrance_FailSafe = 0;
+            List<byte> packetData = new List<byte>();
+            Int16 retryCount = 0;
             const Int16 WRITE_TIMEOUT = 500;
             for (int i = 0; i < fwBytes.Count % XModemControl.SIZE; i++)
                 fwBytes.Add(XModemControl.FILL_BYTE);
@@ -72,8 +72,8 @@ namespace SerialProgrammer
                     packet_number_temp++;
                     if (!worker.CancellationPending)
                     {
-                        checksumedData = new List<byte>(fwBytes.GetRange((i - 1) * XModemControl.SIZE, XModemControl.SIZE));
-                        if (XMdm.Send(checksumedData, packet_number_temp, WRITE_TIMEOUT))
+                        packetData = new List<byte>(fwBytes.GetRange((i - 1) * XModemControl.SIZE, XModemControl.SIZE));
+                        if (XMdm.Send(packetData, packet_number_temp, WRITE_TIMEOUT))
                         {
                             worker.ReportProgress(i);
                         }
@@ -81,8 +81,8 @@ namespace SerialProgrammer
                         {
                             packet_number_temp--;
                             i--;
-                            retrance_FailSafe++;
-                            if (retrance_FailSafe > 10)
+                            retryCount++;
+                            if (retryCount > 10)
                             {
                                 e.Cancel = true;
                                 break;
