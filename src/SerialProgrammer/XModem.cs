@@ -107,9 +107,9 @@ namespace SerialProgrammer
         {
             SP.ReadTimeout = timeout;
             byte checksum = CalculateChecksum(data);
-            byte packeti = (byte)(XModemControl.FILL_BYTE - packet_number);
+            byte invertedPacketNumber = (byte)(XModemControl.FILL_BYTE - packet_number);
 
-            data.Insert(0, packeti); // Inverted packet number (0xFF - PKT)
+            data.Insert(0, invertedPacketNumber); // Inverted packet number (0xFF - PKT)
             data.Insert(0, packet_number); // packet number
             data.Insert(0, XModemControl.SOH);     // Add SOH
             data.Add(checksum);        // Add checksum 
@@ -123,15 +123,15 @@ namespace SerialProgrammer
 
         public bool SendEOT(int timeout)
         {
-            byte[] a = {XModemControl.EOT};
+            byte[] eot = {XModemControl.EOT};
             SP.ReadTimeout = timeout;
             if (SP.IsOpen)
             {
                 SP.DiscardInBuffer();
-                SP.Write(a, 0, 1);
+                SP.Write(eot, 0, 1);
                 try
                 {
-                    if (Convert.ToByte((SP.ReadByte())) == XModemControl.ACK && Convert.ToByte(SP.ReadByte()) == XModemControl.ACK)
+                    if (Convert.ToByte(SP.ReadByte()) == XModemControl.ACK && Convert.ToByte(SP.ReadByte()) == XModemControl.ACK)
                         return true;
                     return false;
                 }
@@ -148,7 +148,7 @@ namespace SerialProgrammer
             byte checksum = 0;
             for (int i = 0; i < data.Count; i++)
             {
-                checksum += (data[i]);
+                checksum += data[i];
             }
             return checksum;
         }
