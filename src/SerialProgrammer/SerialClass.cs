@@ -44,27 +44,27 @@ namespace SerialProgrammer
             Regex pattern = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
 
             List<string> compositeList = new List<string>();
-            RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+            RegistryKey enumKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
 
-            foreach (String s3 in rk1.GetSubKeyNames())
+            foreach (String busName in enumKey.GetSubKeyNames())
             {
-                RegistryKey rk2 = rk1.OpenSubKey(s3);
-                foreach (String s in rk2.GetSubKeyNames())
+                RegistryKey busKey = enumKey.OpenSubKey(busName);
+                foreach (String deviceId in busKey.GetSubKeyNames())
                 {
                     try
                     {
 
-                        if (pattern.Match(s).Success)
+                        if (pattern.Match(deviceId).Success)
                         {
-                            RegistryKey rk3 = rk2.OpenSubKey(s);
-                            foreach (String s2 in rk3.GetSubKeyNames())
+                            RegistryKey deviceKey = busKey.OpenSubKey(deviceId);
+                            foreach (String instanceName in deviceKey.GetSubKeyNames())
                             {
                                 try
                                 {
-                                    RegistryKey rk4 = rk3.OpenSubKey(s2).OpenSubKey("Device Parameters");
-                                    if (Array.IndexOf(rk4.GetValueNames(), "PortName") > -1)
+                                    RegistryKey parametersKey = deviceKey.OpenSubKey(instanceName).OpenSubKey("Device Parameters");
+                                    if (Array.IndexOf(parametersKey.GetValueNames(), "PortName") > -1)
                                     {
-                                        compositeList.Add((string)rk4.GetValue("PortName"));
+                                        compositeList.Add((string)parametersKey.GetValue("PortName"));
                                     }
                                 }
                                 catch { }
