@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SerialProgrammer.Tests
 {
-    // Runs the jobs through Form1 against stubs/device.py; needs MONO_REGISTRY_PATH and LD_PRELOAD as the README sets them.
+    // Drives Form1 against stubs/device.py; needs MONO_REGISTRY_PATH and LD_PRELOAD as the README sets them.
     public class Form1Tests
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
